@@ -1,0 +1,9 @@
+/// <summary>
+/// Channels a player can adjust on the crosshair color; ALPHA controls transparency.
+/// </summary>
+public enum CrosshairColorChannel{
+	RED,
+	GREEN,
+	BLUE,
+	ALPHA
+}
