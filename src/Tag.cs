@@ -64,7 +64,8 @@ public class Tag : NetworkBehaviour
         if (!gameRunning && !gameStarting && FindObjectsOfType<ObjectStatus>().Length >= 2) 
         {
             Debug.Log("StartGame() should be triggered");
-            if (!isServer){
+            // Every player's Tag runs on the host; only the host player's starts rounds, so one is infected.
+            if (!isServer || !isLocalPlayer){
                     return;
             }
             gameStarting = true;

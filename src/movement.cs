@@ -85,6 +85,7 @@ public class movement : NetworkBehaviour
         syncData.syncScale = false;
 
         wr = FindObjectOfType<wallRunning>();
+        isPaused = FindObjectOfType<mainMenu>();
         rb = GetComponent<Rigidbody>();
         rb.freezeRotation = true;
         rb.linearDamping = 1f;
