@@ -17,6 +17,17 @@ static class Play
         foreach (string line in lines) Program.Run(line);
     }
 
+    /// <summary>Runs the lines and returns what the game printed meanwhile.</summary>
+    public static string Output(params string[] lines)
+    {
+        System.IO.TextWriter console = System.Console.Out;
+        System.IO.StringWriter output = new System.IO.StringWriter();
+        System.Console.SetOut(output);
+        try { Run(lines); }
+        finally { System.Console.SetOut(console); }
+        return output.ToString();
+    }
+
     public static T Get<T>(string name) => Program.Find(name).GetComponent<T>();
 
     /// <summary>Hosts, then starts play with the local player.</summary>
