@@ -47,11 +47,12 @@ public class swingGrapple : NetworkBehaviour
     {
         if (!swinging) return;
 
-        // The rope only pulls when taut: the speed that would carry the body further out is taken
-        // away, and what it is already past ropeLength is pulled back within the step.
+        // The rope pulls once this step would carry the body past ropeLength: the speed that would
+        // carry it further out is taken away, and the step ends it at ropeLength, so a fall is
+        // caught without bouncing back.
         Vector3 fromPoint = transform.position - grapplePoint;
         float excess = fromPoint.magnitude - ropeLength;
-        if (excess >= 0)
+        if ((fromPoint + rb.linearVelocity * Time.fixedDeltaTime).magnitude >= ropeLength)
         {
             Vector3 outward = fromPoint.normalized;
             float away = Mathf.Max(Vector3.Dot(rb.linearVelocity, outward), 0);
