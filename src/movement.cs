@@ -340,6 +340,10 @@ public class movement : NetworkBehaviour
                 state = MovementState.wallRunning;
                 moveSpeed = wallRunSpeed;
             }
+            else if (!Sprinting)
+            {
+                moveSpeed = 10f;
+            }
 
             // Reduce the cooldown timer
             slideCooldown = Mathf.Max(slideCooldown - Time.deltaTime, 0);
