@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using TMPro;
 using Xunit;
@@ -129,12 +128,9 @@ public class TagTests
         Program.Start();
         FPSCounter fps = Play.Get<FPSCounter>("FPSText");
         fps.fpsText = null;
-        StringWriter log = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(log);
-        try { Play.Run("frames 40"); } finally { Console.SetOut(console); }
-        Assert.Contains("FPS Counter: No TextMeshPro component assigned!", log.ToString());
-        Assert.DoesNotContain("Exception", log.ToString());
+        string log = Play.Output("frames 40");
+        Assert.Contains("FPS Counter: No TextMeshPro component assigned!", log);
+        Assert.DoesNotContain("Exception", log);
         Assert.False(fps.enabled);
     }
 
