@@ -25,7 +25,6 @@ namespace Mirror
     public class NetworkIdentity : MonoBehaviour
     {
         public bool isLocalPlayer { get; internal set; }
-        public bool isServer => NetworkServer.active;
     }
 
     public class NetworkBehaviour : MonoBehaviour
@@ -96,7 +95,7 @@ namespace Mirror
         /// <summary>Host side: that client leaves and its player goes.</summary>
         public void RemovePlayer(GameObject player)
         {
-            foreach (NetworkBehaviour b in player.GetComponent<Transform>().GetComponentsInChildren<NetworkBehaviour>()) b.OnStopClient();
+            foreach (NetworkBehaviour b in player.transform.GetComponentsInChildren<NetworkBehaviour>()) b.OnStopClient();
             Destroy(player);
         }
 

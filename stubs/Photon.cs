@@ -16,7 +16,6 @@ namespace Photon.Realtime
     public class Player
     {
         public bool IsLocal;
-        public string NickName = "";
     }
 
     public class Room
@@ -54,7 +53,6 @@ namespace Photon.Pun
             if (incomingData != null) data.AddRange(incomingData);
         }
         public bool IsWriting { get; }
-        public bool IsReading => !IsWriting;
         public void SendNext(object obj) => data.Add(obj);
         public object ReceiveNext() => data[read++];
         public object[] ToArray() => data.ToArray();
@@ -92,12 +90,11 @@ namespace Photon.Pun
         public static bool IsConnectedAndReady => IsConnected && pending.Count == 0;
         public static bool IsMasterClient { get; private set; }
         public static Room CurrentRoom { get; private set; }
-        public static bool InLobby { get; private set; }
 
         /// <summary>Host side: prefabs by name, as Photon finds them in Resources.</summary>
         public static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
-        /// <summary>Rooms open on the server, and who made them.</summary>
-        static readonly Dictionary<string, bool> rooms = new Dictionary<string, bool>();
+        /// <summary>Rooms open on the server.</summary>
+        static readonly HashSet<string> rooms = new HashSet<string>();
         static readonly List<Action> pending = new List<Action>();
         static int views;
 
@@ -107,7 +104,7 @@ namespace Photon.Pun
             Engine.AfterFrame += Serialize;
             Engine.Resetting += () =>
             {
-                IsConnected = IsMasterClient = InLobby = false;
+                IsConnected = IsMasterClient = false;
                 CurrentRoom = null;
                 rooms.Clear(); pending.Clear(); prefabs.Clear();
                 PhotonServerSettings = new ServerSettings();
@@ -115,7 +112,7 @@ namespace Photon.Pun
         }
 
         /// <summary>Host side: another player has opened this room.</summary>
-        public static void OpenRoom(string name) => rooms[name] = false;
+        public static void OpenRoom(string name) => rooms.Add(name);
 
         static void Answer()
         {
@@ -147,14 +144,14 @@ namespace Photon.Pun
         public static bool JoinLobby()
         {
             if (!Ready("JoinLobby")) return false;
-            Later(c => c.OnJoinedLobby(), () => InLobby = true);
+            Later(c => c.OnJoinedLobby());
             return true;
         }
 
         public static bool CreateRoom(string roomName)
         {
             if (!Ready("CreateRoom")) return false;
-            if (rooms.ContainsKey(roomName))
+            if (rooms.Contains(roomName))
                 Later(c => c.OnCreateRoomFailed(GameIdAlreadyExists, "A game with the specified id already exist."));
             else
                 Enter(roomName, true);
@@ -164,7 +161,7 @@ namespace Photon.Pun
         public static bool JoinRoom(string roomName)
         {
             if (!Ready("JoinRoom")) return false;
-            if (rooms.ContainsKey(roomName)) Enter(roomName, false);
+            if (rooms.Contains(roomName)) Enter(roomName, false);
             else Later(c => c.OnJoinRoomFailed(GameDoesNotExist, "Game does not exist"));
             return true;
         }
@@ -172,7 +169,7 @@ namespace Photon.Pun
         public static bool JoinRandomRoom()
         {
             if (!Ready("JoinRandomRoom")) return false;
-            string open = rooms.Keys.FirstOrDefault();
+            string open = rooms.FirstOrDefault();
             if (open != null) Enter(open, false);
             else Later(c => c.OnJoinRoomFailed(NoRoomToJoin, "No match found"));
             return true;
@@ -180,8 +177,7 @@ namespace Photon.Pun
 
         static void Enter(string roomName, bool create)
         {
-            rooms[roomName] = create;
-            InLobby = false;
+            rooms.Add(roomName);
             Later(c => c.OnJoinedRoom(), () => { CurrentRoom = new Room { Name = roomName }; IsMasterClient = create; });
         }
 
