@@ -29,10 +29,10 @@ public class FPSCounter : MonoBehaviour
 
     void Update()
     {
-        timeLeft -= Time.deltaTime;
-        // Sums the per-frame rate, 1 / deltaTime scaled by timeScale, so the result is a mean of
-        // frame rates, and reads 0 when the game is paused with timeScale 0.
-        accumulatedTime += Time.timeScale / Time.deltaTime;
+        timeLeft -= Time.unscaledDeltaTime;
+        // Sums the per-frame rate, 1 / unscaledDeltaTime scaled by timeScale, so the result is a
+        // mean of frame rates, and reads 0 when the game is paused with timeScale 0.
+        accumulatedTime += Time.timeScale / Time.unscaledDeltaTime;
         framesAccumulated++;
         
         if (timeLeft <= 0.0f)

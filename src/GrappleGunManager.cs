@@ -54,10 +54,10 @@ public class GrappleGunManager : MonoBehaviourPunCallbacks, IPunObservable
             stream.SendNext(grappleGunInstance.transform.position);
             stream.SendNext(grappleGunInstance.transform.rotation);
         }
-        else
+        else if (grappleGunInstance != null)
         {
-            // Assumes grappleGunInstance exists on the reading side; it is only assigned where
-            // this client spawned it.
+            // grappleGunInstance is only assigned where this client spawned it; other clients'
+            // copies hold none to place.
             grappleGunInstance.transform.position = (Vector3)stream.ReceiveNext();
             grappleGunInstance.transform.rotation = (Quaternion)stream.ReceiveNext();
         }

@@ -6,6 +6,9 @@ using UnityEngine;
 public class PlayerColor : NetworkBehaviour
 {
     public ObjectStatus tagged;
+    // Synced so that a client connecting later gets the colour too; the RPC reaches only those
+    // already connected.
+    [SyncVar(hook = nameof(OnColorChanged))]
     private Color playerColor;
     public Color randomColor;
     void Start()
@@ -40,6 +43,15 @@ public class PlayerColor : NetworkBehaviour
             return;
         }
         GetComponent<MeshRenderer>().material.color = new Color(r, g, b);
+    }
+
+    void OnColorChanged(Color oldColor, Color newColor)
+    {
+        if (tagged.tagged)
+        {
+            return;
+        }
+        GetComponent<MeshRenderer>().material.color = newColor;
     }
     
     public void ChangeColorFromUI(float r, float g, float b)

@@ -227,7 +227,11 @@ public class Tag : NetworkBehaviour
         // Manage the players locally on the server
         if (up)
         {
-            players.Add(player);
+            // Every client sends this for every player object, so each is added once.
+            if (!players.Contains(player))
+            {
+                players.Add(player);
+            }
         }
         else
         {

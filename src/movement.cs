@@ -111,8 +111,11 @@ public class movement : NetworkBehaviour
                 isGrounded = true;
                 isJumping = false;
                 // Sends the ground contact to the server so that other clients see the jump flag
-                // cleared.
-                CmdSyncJump(false);
+                // cleared; only the owner may send it.
+                if (isLocalPlayer)
+                {
+                    CmdSyncJump(false);
+                }
             }
             if (currentMovementSpeed > 15f)
             {
@@ -266,13 +269,13 @@ public class movement : NetworkBehaviour
         }
 
         // Grappling lowers damping so the rope's pull carries momentum; every other frame resets
-        // it to 1.
+        // it to 1, except while ramp sliding, which keeps it at 0.
         if (isGrappling.isGrappling || swingGrapple.IsGrappling())
         {
             rb.linearDamping = 0.1f;
             rb.angularDamping = 0.1f;
         }
-        else
+        else if (!rampSliding)
         {
             rb.linearDamping = 1f;
             rb.angularDamping = 1f;

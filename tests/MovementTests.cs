@@ -124,7 +124,9 @@ public class MovementTests
     public void ShiftOnTheRampSlidesDownIt()
     {
         HostAt(-20, 4, 10);
-        Play.Run("down LeftShift", "frames 60");
+        Play.Run("down LeftShift", "frames 30");
+        Assert.Equal(0, Rb.linearDamping);
+        Play.Run("frames 30");
         Assert.True(P.z < 7 && V.z < -15);
     }
 

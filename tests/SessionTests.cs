@@ -98,5 +98,7 @@ public class SessionTests
         GameObject copy = Object.Instantiate(PhotonNetwork.prefabs["playerPrefab"]);
         Play.Run("frames 1");
         Assert.False(copy.GetComponentInChildren<Camera>().enabled || copy.GetComponentInChildren<AudioListener>().enabled);
+        // It reads the owner's stream with no gun of its own.
+        copy.GetComponent<GrappleGunManager>().OnPhotonSerializeView(new PhotonStream(false, player.GetComponent<PhotonView>().lastWritten.ToArray()), new PhotonMessageInfo());
     }
 }
