@@ -29,7 +29,6 @@ public class GrappleGun : NetworkBehaviour {
     public float grappleLineDuration = 0.5f;
     [HideInInspector]
     public bool grappling;
-    private Vector3 realHitPoint;
 
     void Start()
     {

@@ -72,11 +72,6 @@ public class movement : NetworkBehaviour
             music.Play();
         }
 
-        if (isLocalPlayer)
-        {
-            Transform weaponHolder = transform.Find("Camera/weaponHolder");
-        }
-
         // Position and rotation are synced over the network; scale is not, so the crouch squash
         // only shows on this client.
         NetworkTransformReliable syncData = GetComponent<NetworkTransformReliable>();
