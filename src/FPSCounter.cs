@@ -12,7 +12,7 @@ public class FPSCounter : MonoBehaviour
     [Tooltip("Format string for the FPS display")]
     public string displayFormat = "{0} FPS";
     
-    private float accumulatedTime = 0.0f;
+    private float accumulatedFps = 0.0f;
     private int framesAccumulated = 0;
     private float timeLeft;
 
@@ -32,20 +32,20 @@ public class FPSCounter : MonoBehaviour
         timeLeft -= Time.unscaledDeltaTime;
         // Sums the per-frame rate, 1 / unscaledDeltaTime scaled by timeScale, so the result is a
         // mean of frame rates, and reads 0 when the game is paused with timeScale 0.
-        accumulatedTime += Time.timeScale / Time.unscaledDeltaTime;
+        accumulatedFps += Time.timeScale / Time.unscaledDeltaTime;
         framesAccumulated++;
         
         if (timeLeft <= 0.0f)
         {
             // Averaged over roughly updateInterval seconds; three frames at 0.02, 0.02 and 0.04 s
             // give (50 + 50 + 25) / 3, about 42.
-            float avgFps = accumulatedTime / framesAccumulated;
+            float avgFps = accumulatedFps / framesAccumulated;
             
             // Update the FPS text
             fpsText.text = string.Format(displayFormat, Mathf.RoundToInt(avgFps));
             
             timeLeft = updateInterval;
-            accumulatedTime = 0.0f;
+            accumulatedFps = 0.0f;
             framesAccumulated = 0;
         }
     }

@@ -136,8 +136,8 @@ public class mainMenu : MonoBehaviour {
     public void multiplayerChoose() {
         bool visible;
         // With no network session the create/join panel is shown instead of starting play.
-        bool isManager = NetworkManager.singleton.isNetworkActive;
-        if (!isManager) {
+        bool isNetworkActive = NetworkManager.singleton.isNetworkActive;
+        if (!isNetworkActive) {
             visible = true;
         
             multiplayerUI.enabled = true;
